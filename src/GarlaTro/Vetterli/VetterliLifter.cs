@@ -10,7 +10,7 @@ namespace GarlaTro.Vetterli {
     public class VetterliLifter : MonoBehaviour
     {
         [Header("References")]
-        public BoltAction rifle;
+        public BoltActionRifle rifle;
         public Transform lifterTransform;
         public FVRFireArmMagazine magazine;
 
@@ -27,7 +27,7 @@ namespace GarlaTro.Vetterli {
         private bool _isLowering = false;
         private float _lerpProgress = 0f;
 
-        private BoltAction_Handle.BoltActionHandleState _lastBoltState;
+        private BoltActionRifle_Handle.BoltActionHandleState _lastBoltState;
         private float _lastBoltLerp;
 
         // Track how we manage the magazine proxies
@@ -38,7 +38,7 @@ namespace GarlaTro.Vetterli {
             // If none is assigned or found on a parent, Update does nothing.
             if (rifle == null)
             {
-                rifle = GetComponentInParent<BoltAction>();
+                rifle = GetComponentInParent<BoltActionRifle>();
             }
 
             if (lifterTransform == null)
@@ -80,8 +80,8 @@ namespace GarlaTro.Vetterli {
                 // Proxies are hidden while the bolt is in the mid or forward state short of full travel,
                 // unless the lifter is lowering.
                 bool boltInTravel =
-                    (rifle.CurBoltHandleState == BoltAction_Handle.BoltActionHandleState.Mid && rifle.BoltLerp < 0.99f) ||
-                    (rifle.CurBoltHandleState == BoltAction_Handle.BoltActionHandleState.Forward && rifle.BoltLerp < 0.99f);
+                    (rifle.CurBoltHandleState == BoltActionRifle_Handle.BoltActionHandleState.Mid && rifle.BoltLerp < 0.99f) ||
+                    (rifle.CurBoltHandleState == BoltActionRifle_Handle.BoltActionHandleState.Forward && rifle.BoltLerp < 0.99f);
                 // Proxies stay visible while the lifter is lowering, even mid-travel.
                 bool shouldBeVisible = !boltInTravel || _isLowering;
 
@@ -98,7 +98,7 @@ namespace GarlaTro.Vetterli {
             {
                 // BoltLerp above 0.95 in the Rear state starts the lift. Below 0.05 in the Forward
                 // state starts the drop.
-                if (rifle.CurBoltHandleState == BoltAction_Handle.BoltActionHandleState.Rear &&
+                if (rifle.CurBoltHandleState == BoltActionRifle_Handle.BoltActionHandleState.Rear &&
                     rifle.BoltLerp > 0.95f &&
                     !_isLifted &&
                     !_isLifting)
@@ -108,14 +108,13 @@ namespace GarlaTro.Vetterli {
                     _isLifted = false;
                     _lerpProgress = 0f;
                 }
-                else if (rifle.CurBoltHandleState == BoltAction_Handle.BoltActionHandleState.Forward &&
+                else if (rifle.CurBoltHandleState == BoltActionRifle_Handle.BoltActionHandleState.Forward &&
                          rifle.BoltLerp < 0.05f &&
                          _isLifted &&
                          !_isLowering)
                 {
                     _isLowering = true;
                     _isLifting = false;
-                    _isLifted = false;
                     _lerpProgress = 0f;
                 }
             }
