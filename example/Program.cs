@@ -135,9 +135,9 @@ void RunSpawners(float seconds, params GameObject[] spawners)
                 Console.WriteLine($"{spawner.name} parked {Time.time - start:F2} s after its spawn");
     }
 }
-Console.WriteLine($"camera depth texture: {camera.depthTextureMode}");
+Console.WriteLine($"camera depth texture before: {camera.depthTextureMode}");
 var first = Spawner(1);
-Console.WriteLine($"camera depth texture: {camera.depthTextureMode}");
+Console.WriteLine($"camera depth texture once a spawner is enabled: {camera.depthTextureMode}");
 RunSpawners(4f, first);
 var more = new GameObject[8];
 for (int i = 0; i < more.Length; i++) more[i] = Spawner(i + 2);

@@ -53,7 +53,7 @@ namespace UnityEngine
             {
                 bool active = !script.m_destroyed && script.gameObject.activeInHierarchy;
                 if (active && !script.m_awoken) { script.m_awoken = true; script.Send("Awake"); }
-                bool live = active && script.enabled && !script.m_destroyed;
+                bool live = active && script.enabled;
                 if (live == script.m_live) continue;
                 script.m_live = live;
                 script.Send(live ? "OnEnable" : "OnDisable");
