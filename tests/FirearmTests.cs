@@ -97,11 +97,11 @@ public class FirearmTests : SceneTest
         }
     }
 
-    static bool HammerCocked(VetterliCycloneLifter script) =>
-        (bool)typeof(ClosedBoltWeapon).GetField("m_isHammerCocked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script.rifle);
+    // The weapon's private hammer flag, which the script reads and CockHammer sets.
+    static readonly FieldInfo HammerField =
+        typeof(ClosedBoltWeapon).GetField("m_isHammerCocked", BindingFlags.NonPublic | BindingFlags.Instance);
 
-    static void DropHammer(VetterliCycloneLifter script) =>
-        typeof(ClosedBoltWeapon).GetField("m_isHammerCocked", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(script.rifle, false);
+    static bool HammerCocked(VetterliCycloneLifter script) => (bool)HammerField.GetValue(script.rifle);
 
     [Fact]
     public void VetterliCycloneLifterFollowsTheBoltThroughACycle()
@@ -141,7 +141,7 @@ public class FirearmTests : SceneTest
         Assert.Single(Regex.Matches(Output, "BoltSlideBack"));
 
         // The hammer falls; turning the handle again short of the forward stop does not cock it.
-        DropHammer(script);
+        HammerField.SetValue(script.rifle, false);
         Slide(bolt, -0.006f);
         Slide(bolt, -0.1f);
         Assert.False(HammerCocked(script));
