@@ -164,14 +164,11 @@ void Bolt(BoltActionRifle_Handle.BoltActionHandleState state, float lerp, float 
     if (label != null) Console.WriteLine($"{label}: lifter {lifter.transform.localPosition}, proxy round shown {round.activeSelf}");
 }
 Bolt(BoltActionRifle_Handle.BoltActionHandleState.Forward, 0f, 0.1f, "closed");
-Bolt(BoltActionRifle_Handle.BoltActionHandleState.Mid, 0f, 0.1f, "handle turning");
-Bolt(BoltActionRifle_Handle.BoltActionHandleState.Rear, 0.5f, 0.1f, "bolt half back");
+Bolt(BoltActionRifle_Handle.BoltActionHandleState.Mid, 0.5f, 0.1f, "bolt half back");
 Bolt(BoltActionRifle_Handle.BoltActionHandleState.Rear, 1f, 0.5f, "bolt fully back");
-Bolt(BoltActionRifle_Handle.BoltActionHandleState.Rear, 0.5f, 0.1f, "bolt half forward");
-Bolt(BoltActionRifle_Handle.BoltActionHandleState.Mid, 0f, 0.1f, "handle turning down");
+Bolt(BoltActionRifle_Handle.BoltActionHandleState.Mid, 0.5f, 0.1f, "bolt half forward");
 Bolt(BoltActionRifle_Handle.BoltActionHandleState.Forward, 0f, 0.15f, "closed 0.15 s");
-Run(0.35f);
-Console.WriteLine($"closed 0.5 s: lifter {lifter.transform.localPosition}");
+Bolt(BoltActionRifle_Handle.BoltActionHandleState.Forward, 0f, 0.35f, "closed 0.5 s");
 
 Console.WriteLine("== VetterliCycloneLifter");
 var cyclone = Make("Cyclone", active: false);

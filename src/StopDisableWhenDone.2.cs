@@ -101,12 +101,13 @@ public class StopDisableWhenDone : MonoBehaviour
         // A looping system never counts as done, even when it has no particles.
         if (ps.main.loop) return false;
         var startDelay = ps.main.startDelay;
-        // Only a constant start delay can be compared against time, so any curve or random delay
-        // counts as not done.
-        if (startDelay.mode != ParticleSystemCurveMode.Constant) return false;
+        // Only a constant start delay, or the shortest of a random one between two constants, can be
+        // compared against time, so any curve delay counts as not done.
+        if (startDelay.mode != ParticleSystemCurveMode.Constant && startDelay.mode != ParticleSystemCurveMode.TwoConstants) return false;
+        float delay = startDelay.mode == ParticleSystemCurveMode.TwoConstants ? startDelay.constantMin : startDelay.constant;
         // A system counts as done once its time reaches start delay plus duration, minus 0.05 s of
         // slack.
-        if (ps.time >= startDelay.constant + ps.main.duration - 0.05f) return true;
+        if (ps.time >= delay + ps.main.duration - 0.05f) return true;
         // Time past 0.05 s but short of the end means the system is still partway through its run.
         if (ps.time > 0.05f) return false;
         Transform parent = ps.transform.parent;

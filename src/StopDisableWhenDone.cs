@@ -149,9 +149,11 @@ public class StopDisableWhenDone : MonoBehaviour {
         var main = ps.main;
         if (main.loop) return false;   // a looping system always has more to do
         var delay = main.startDelay;
-        if (delay.mode != ParticleSystemCurveMode.Constant) return false;   // random/curve delay: wait it out
-        // For example, a 0.5 s start delay and a 2 s duration count as done from time 2.45.
-        if (ps.time >= delay.constant + main.duration - 0.05f) return true;   // ran its whole duration
+        if (delay.mode != ParticleSystemCurveMode.Constant && delay.mode != ParticleSystemCurveMode.TwoConstants) return false;   // curve delay: wait it out
+        // For example, a 0.5 s start delay and a 2 s duration count as done from time 2.45. A random delay
+        // between two constants counts at its shortest, the earliest its run can end.
+        var delaySeconds = delay.mode == ParticleSystemCurveMode.TwoConstants ? delay.constantMin : delay.constant;
+        if (ps.time >= delaySeconds + main.duration - 0.05f) return true;   // ran its whole duration
         // Not alive and still at time 0 or so means it may not have started yet.
         if (ps.time > 0.05f) return false;   // partway through its duration
         var parent = ps.transform.parent;

@@ -32,6 +32,9 @@ public class FirearmTests : SceneTest
             Run(seconds);
         }
 
+        // Proxies show only with the bolt back or the lifter lowering.
+        Pose(HandleState.Forward, 0f, 0.1f);
+        Assert.False(round.activeSelf);
         Pose(HandleState.Rear, 1f, 0.3f);
         Assert.Equal(Up, lifter.localPosition);
         Pose(HandleState.Mid, 0f, 0.1f);
@@ -42,6 +45,8 @@ public class FirearmTests : SceneTest
         Assert.True(round.activeSelf);
         Pose(HandleState.Forward, 0f, 0.25f);
         Assert.Equal(Vector3.zero, lifter.localPosition);
+        Pose(HandleState.Mid, 0.5f, 0.1f);
+        Assert.False(round.activeSelf);
         Pose(HandleState.Rear, 1f, 0.3f);
         Assert.Equal(Up, lifter.localPosition);
     }
@@ -69,8 +74,8 @@ public class FirearmTests : SceneTest
         var magazine = Make("Magazine", go.transform).AddComponent<FVRFireArmMagazine>();
         round = Make("Proxy Round", magazine.transform);
         var script = go.AddComponent<VetterliCycloneLifter>();
+        // The bolt is left for the script to take from the rifle.
         script.rifle = weapon;
-        script.bolt = bolt;
         script.magazine = magazine;
         script.lifterTransform = Make("Lifter", go.transform).transform;
         script.upPosition = Up;

@@ -30,11 +30,14 @@ public class StopDisableWhenDoneTests : SceneTest
         var camera = Make("Main Camera").AddComponent<Camera>();
         var spawner = Spawner();
         var embers = System(Make("Embers", spawner.transform), 2f);
+        var main = embers.main;
+        main.startDelay = new ParticleSystem.MinMaxCurve(0f, 0.1f);
         spawner.SetActive(true);
         embers.Play();
         Assert.Equal(DepthTextureMode.Depth, camera.depthTextureMode);
 
-        // The embers end at 2 s; quiet for ParkDelay (2 s) after that.
+        // The embers, after a random delay of up to 0.1 s, end by 2.1 s; quiet for ParkDelay (2 s)
+        // after that.
         Run(3.9f, spawner);
         Assert.True(spawner.activeSelf);
         Run(0.75f, spawner);

@@ -18,6 +18,7 @@ namespace UnityEngine
         bool m_playing, m_loop = true, m_emission = true;
         float m_duration = 5f;
         MinMaxCurve m_startDelay;
+        float m_delay;
 
         public float time { get; private set; }
         public int particleCount { get; set; }
@@ -31,6 +32,9 @@ namespace UnityEngine
             if (m_playing) return;
             m_playing = true;
             time = 0f;
+            // A delay between two constants is drawn anew on each play.
+            m_delay = m_startDelay.mode == ParticleSystemCurveMode.TwoConstants
+                ? Random.Range(m_startDelay.constantMin, m_startDelay.constant) : m_startDelay.constant;
         }
 
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
@@ -50,7 +54,7 @@ namespace UnityEngine
         {
             if (!m_playing || !gameObject.activeInHierarchy) return;
             time += deltaTime;
-            if (!m_loop && time >= m_startDelay.constant + m_duration) m_playing = false;
+            if (!m_loop && time >= m_delay + m_duration) m_playing = false;
         }
 
         // Modules write through to their system, as in the engine.
@@ -77,7 +81,15 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public ParticleSystemCurveMode mode;
-            public float constant;
+            // Between two constants, constant holds the upper one.
+            public float constant, constantMin;
+
+            public MinMaxCurve(float min, float max)
+            {
+                mode = ParticleSystemCurveMode.TwoConstants;
+                constantMin = min;
+                constant = max;
+            }
 
             public static implicit operator MinMaxCurve(float constant) =>
                 new MinMaxCurve { mode = ParticleSystemCurveMode.Constant, constant = constant };

@@ -53,7 +53,7 @@ namespace GarlaTro.Vetterli
             // Initialize magazine proxy visibility to match open bolt state
             if (magazine != null)
             {
-                _magazineProxyState = false;
+                _magazineProxyState = true;
                 magazine.HideAllProxies = false;
                 magazine.UpdateBulletDisplay();
             }
@@ -103,13 +103,10 @@ namespace GarlaTro.Vetterli
                 // Only trigger lowering when handle is forward/locked
                 else if (rifle.CurBoltHandleState == BoltActionRifle_Handle.BoltActionHandleState.Forward && rifle.BoltLerp < 0.05f)
                 {
-                    // _isLifted is cleared here, so a lowering started this way is never animated
-                    // by the branches below; the lifter snaps to downPosition instead.
                     if (_isLifted && !_isLowering)
                     {
                         _isLowering = true;
                         _isLifting = false;
-                        _isLifted = false;
                         _lerpProgress = 0f;
                     }
                 }
@@ -134,6 +131,7 @@ namespace GarlaTro.Vetterli
                 if (t >= 1f)
                 {
                     _isLifted = false;
+                    _isLowering = false;
                 }
             }
             else if (!_isLifting && !_isLifted)

@@ -54,7 +54,7 @@ namespace GarlaTro.Vetterli {
             {
                 // Matches the proxies being shown below, so Update touches them only when
                 // visibility actually changes.
-                _magazineProxyState = false;
+                _magazineProxyState = true;
                 // Start with the magazine proxies shown
                 magazine.HideAllProxies = false;
                 magazine.UpdateBulletDisplay();
@@ -141,6 +141,7 @@ namespace GarlaTro.Vetterli {
                 if (lerp >= 1f)
                 {
                     _isLifted = false;
+                    _isLowering = false;
                 }
             }
             else if (!_isLifting && !_isLifted)

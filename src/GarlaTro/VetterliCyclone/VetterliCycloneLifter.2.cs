@@ -74,6 +74,8 @@ namespace GarlaTro.VetterliCyclone
                     return;
                 }
             }
+            // A bolt left unassigned is the rifle's own.
+            if (bolt == null) bolt = rifle.Bolt;
             if (lifterTransform == null)
             {
                 enabled = false;
@@ -125,7 +127,8 @@ namespace GarlaTro.VetterliCyclone
                 boltTransform.localPosition = boltForwardPos;
             }
 
-            // Store for next frame's rotation check
+            // Store for next frame's rotation check; the check below compares with the previous frame's
+            float previousHandleRot = _lastBoltHandleRot;
             _lastBoltHandleRot = rotPhase;
 
             // --- Audio Logic: Play weapon audio on new press at locked-back ---
@@ -144,7 +147,7 @@ namespace GarlaTro.VetterliCyclone
 
             // --- Hammer Cocking Logic ---
             // Trigger hammer cocking when handle reaches forward position (rotation complete)
-            bool handleReachedForward = rotPhase >= 0.95f && _lastBoltHandleRot < 0.95f;
+            bool handleReachedForward = rotPhase >= 0.95f && previousHandleRot < 0.95f;
             if (handleReachedForward && rifle != null && !_hasCockedThisCycle)
             {
                 _shouldHammerBeCocked = true;

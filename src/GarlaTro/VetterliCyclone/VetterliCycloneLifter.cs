@@ -82,6 +82,10 @@ namespace GarlaTro.VetterliCyclone {
                 }
             }
 
+            // A bolt left unassigned is the rifle's own.
+            if (bolt == null)
+                bolt = rifle.Bolt;
+
             if (lifterTransform == null)
             {
                 enabled = false;
