@@ -1,5 +1,4 @@
 using UnityEngine;
-using FistVR;
 
 // Replaces Unity's frame clock for GameObjects that exist in the editor AND in play.
 // Unity's frameCount/deltaTime only advance in play mode, so anything animating from those

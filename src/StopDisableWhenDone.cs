@@ -23,8 +23,8 @@ public class StopDisableWhenDone : MonoBehaviour {
     /// <summary>
     /// Shared by every spawner of this type, ordered oldest first.
     /// </summary>
-    static readonly System.Collections.Generic.List<GameObject> s_parkedInstances =
-        new System.Collections.Generic.List<GameObject>();
+    static readonly List<GameObject> s_parkedInstances =
+        new List<GameObject>();
     float nextPoll;
     bool seenEmission;
     bool parking;

@@ -53,7 +53,7 @@ namespace GarlaTro.Rifle
             }
 
             // --- extraction edge: manual breech open ---
-            public override void UpdateInteraction(FistVR.FVRViveHand hand)
+            public override void UpdateInteraction(FVRViveHand hand)
             {
                 if (hand != null && m_state == RollingBlockState.RBI_Idle)
                 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using FistVR;
-using GarlaTro.Rifle;
 
 namespace GarlaTro.Vetterli {
     /// <summary>
