@@ -66,9 +66,9 @@ public class StopDisableWhenDone : MonoBehaviour
         // With a cap of 8, adding a ninth root destroys the earliest parked one.
         while (s_parkedInstances.Count > MaxParkedInstances)
         {
-            GameObject fake = s_parkedInstances[0];
+            GameObject oldest = s_parkedInstances[0];
             s_parkedInstances.RemoveAt(0);
-            if (fake != null) Destroy(fake);
+            if (oldest != null) Destroy(oldest);
         }
     }
 
@@ -111,10 +111,10 @@ public class StopDisableWhenDone : MonoBehaviour
         // Time past 0.05 s but short of the end means the system is still partway through its run.
         if (ps.time > 0.05f) return false;
         Transform parent = ps.transform.parent;
-        ParticleSystem root = parent == null ? null : parent.GetComponent<ParticleSystem>();
+        ParticleSystem parentPs = parent == null ? null : parent.GetComponent<ParticleSystem>();
         // A system near time zero that has not started may be driven by a parent system, so the
         // parent decides.
-        if (root == null) return false;
-        return SystemDone(root, depth + 1);
+        if (parentPs == null) return false;
+        return SystemDone(parentPs, depth + 1);
     }
 }

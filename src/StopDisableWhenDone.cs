@@ -123,9 +123,9 @@ public class StopDisableWhenDone : MonoBehaviour {
         }
 
         // A ribbon that is still busy holds the instance.
-        var rb = root.GetComponentsInChildren<CryRibbon>(true);
-        for (var i = 0; i < rb.Length; i++) {
-            if (rb[i] != null && rb[i].IsBusy)
+        var ribbons = root.GetComponentsInChildren<CryRibbon>(true);
+        for (var i = 0; i < ribbons.Length; i++) {
+            if (ribbons[i] != null && ribbons[i].IsBusy)
                 return false;
         }
 
