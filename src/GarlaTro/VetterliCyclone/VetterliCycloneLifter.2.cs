@@ -84,7 +84,7 @@ namespace GarlaTro.VetterliCyclone
             // Initialize lifter position
             if (lifterTransform != null)
             {
-                lifterTransform.localPosition = Vector3.Lerp(downPosition, upPosition, 0f);
+                lifterTransform.localPosition = downPosition;
             }
             // Initialize bolt position and rotation
             if (boltTransform != null)

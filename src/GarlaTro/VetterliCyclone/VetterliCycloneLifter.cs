@@ -94,7 +94,7 @@ namespace GarlaTro.VetterliCyclone {
 
             if (lifterTransform != null)
             {
-                lifterTransform.localPosition = Vector3.Lerp(downPosition, upPosition, 0f);
+                lifterTransform.localPosition = downPosition;
             }
 
             if (boltTransform != null)
