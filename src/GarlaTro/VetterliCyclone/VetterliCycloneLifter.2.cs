@@ -146,16 +146,16 @@ namespace GarlaTro.VetterliCyclone
             }
 
             // --- Hammer Cocking Logic ---
-            // Trigger hammer cocking when handle reaches forward position (rotation complete)
-            bool handleReachedForward = rotPhase >= 0.95f && previousHandleRot < 0.95f;
-            if (handleReachedForward && rifle != null && !_hasCockedThisCycle)
+            // Trigger hammer cocking when the handle completes its rotation
+            bool reachedMaxRotation = rotPhase >= 0.95f && previousHandleRot < 0.95f;
+            if (reachedMaxRotation && rifle != null && !_hasCockedThisCycle)
             {
                 _shouldHammerBeCocked = true;
                 _hasCockedThisCycle = true;
 
                 // Call CockHammer once if not already cocked (private field, so use reflection)
-                var m_isHammerCocked = rifle.GetType().GetField("m_isHammerCocked", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (m_isHammerCocked != null && !(bool)m_isHammerCocked.GetValue(rifle))
+                var isHammerCockedField = rifle.GetType().GetField("m_isHammerCocked", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (isHammerCockedField != null && !(bool)isHammerCockedField.GetValue(rifle))
                 {
                     rifle.CockHammer(false);
                 }
